@@ -12,7 +12,11 @@ public static class Scene
 		Engine.Reset();
 		PlayerPrefs.SetInt("mg_mode", miniGame ? 1 : 0);
 		AnimationClip intro = Clip("Intro"), outro = Clip("Outro"), found = Clip("Found"), hint = Clip("Hint");
-		HOGGameController game = Make("GameController", null, 0f, 0f, typeof(AudioSource), typeof(HOGShake)).gameObject.AddComponent<HOGGameController>();
+		// The controller's collider lies over the play area behind the items, to catch wrong clicks.
+		Transform controller = Make("GameController", null, 0f, -0.5f, typeof(AudioSource), typeof(HOGShake), typeof(BoxCollider2D));
+		controller.position.z = 1f;
+		((BoxCollider2D)controller.GetComponent(typeof(BoxCollider2D))).size = new Vector2(9f, 6f);
+		HOGGameController game = controller.gameObject.AddComponent<HOGGameController>();
 		game.edgeTop = Make("EdgeTop", null, 0f, 2f);
 		game.edgeBottom = Make("EdgeBottom", null, 0f, -3f);
 		game.edgeLeft = Make("EdgeLeft", null, -4f, 0f);

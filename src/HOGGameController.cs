@@ -396,18 +396,15 @@ public class HOGGameController : MonoBehaviour{
 			{
 				GetComponent<AudioSource>().PlayOneShot(audioTimeup);
 			}
-			if(showIconsOnTop)
+			// Leftover icons are removed and, with icons or text, foundObjects is raised to the total
+			// so the Escape check in Update no longer opens options.
+			while(foundObjects < numberOfHiddenObjects)
 			{
-				// Leftover icons are removed and foundObjects is raised to the total so the Escape
-				// check in Update no longer opens options.
-				while(foundObjects < numberOfHiddenObjects)
+				if((bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)))
 				{
-					if((bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)))
-					{
-						Destroy(topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)).gameObject);
-					}
-					foundObjects++;
+					Destroy(topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)).gameObject);
 				}
+				foundObjects++;
 			}
 			StartCoroutine(GameOver(2));
 		}
@@ -432,7 +429,20 @@ public class HOGGameController : MonoBehaviour{
 	public virtual void Error()
 	{
 		ChangeTimer(-timeLoss);
+		if((bool)GetComponent<AudioSource>())
+		{
+			GetComponent<AudioSource>().PlayOneShot(audioError);
+		}
 		transform.SendMessage("StartShake");
+	}
+
+	public virtual void OnMouseDown()
+	{
+		// A click on the play area that hits no hidden copy is an error, only while the clock runs.
+		if(!isPaused)
+		{
+			Error();
+		}
 	}
 
 	public virtual void ShowHint()
@@ -498,8 +508,8 @@ public class HOGGameController : MonoBehaviour{
 			topBar.GetComponent<Animation>().Play(screenOutroAnimation.name);
 		}
 		yield return new WaitForSeconds(delay);
-		// Five or more cleared rounds counts as a win; below that the loss message is shown.
-		if((bool)gameOverScreen && pointsW < 5)
+		// Clearing all the rounds set with SetW counts as a win; below that the loss message is shown.
+		if((bool)gameOverScreen && pointsW < totPoints)
 		{
 			gameOverScreen.gameObject.SetActive(true);
 			((TextMesh)gameOverScreen.Find("Base/TotalScore").GetComponent(typeof(TextMesh))).text = ((TextMesh)gameOverScreen.Find("Base/TotalScore/Shadow").GetComponent(typeof(TextMesh))).text = "You lost!";

@@ -149,6 +149,9 @@ public class GameTests
 		Assert.Equal(0.95f, game.objectGap, 0.001f);
 		Assert.False(game.isPaused);
 		Assert.Equal(0.95f, Copies(game)[0].localScale.x, 0.001f);
+		Click(Copies(game)[0]);
+		Engine.Wait(5f);
+		Assert.Equal("You won!", Text(game.gameOverScreen, "Base/TotalScore"));
 	}
 
 	[Fact]
@@ -182,16 +185,6 @@ public class GameTests
 	}
 
 	[Fact]
-	public void EscapeDoesNothingOnTheScoreBar()
-	{
-		HOGGameController game = Start(copies: 1);
-		Click(Copies(game)[0]);
-		Engine.Wait(0.2f);
-		Engine.Press(KeyCode.Escape);
-		Assert.False(game.optionsScreen.gameObject.activeSelf);
-	}
-
-	[Fact]
 	public void MiniGameFlagsAreSetOnlyInMiniGameMode()
 	{
 		HOGGameController game = Start(copies: 2);
@@ -219,5 +212,47 @@ public class GameTests
 		Engine.Wait(0.2f);
 		Assert.Single(Icons(game));
 		Assert.False(game.isPaused);
+	}
+
+	[Fact]
+	public void AWrongClickWhileTheClockRunsCostsTimeAndShakes()
+	{
+		HOGGameController game = Start(copies: 1);
+		Transform copy = Copies(game)[0];
+		float x = copy.position.x > 0f ? -3.5f : 3.5f;
+		Vector3 start = game.transform.position;
+		string output = Output(() => Engine.Click(x, 0f));
+		Assert.Contains("sound: error", output);
+		Assert.Equal(30f - 1f - 2 * Engine.frameTime, game.timeLeft, 0.001f);
+		Assert.NotEqual(start, game.transform.position);
+		Engine.Wait(0.5f);
+		Assert.Equal(start, game.transform.position);
+		Engine.Press(KeyCode.Escape);
+		float timeLeft = game.timeLeft;
+		Assert.DoesNotContain("error", Output(() => Engine.Click(x, 0f)));
+		Assert.Equal(timeLeft, game.timeLeft);
+	}
+
+	[Fact]
+	public void RunningOutOfTimeBeforeTheLastRoundLoses()
+	{
+		HOGGameController game = Start(rounds: 8);
+		game.pointsW = 5;
+		Engine.Wait(33f);
+		Assert.Equal("You lost!", Text(game.gameOverScreen, "Base/TotalScore"));
+	}
+
+	[Fact]
+	public void EscapeAfterTimeUpDoesNothingWithATextObjective()
+	{
+		HOGGameController game = Start(showIcons: false);
+		Engine.Wait(33f);
+		string output = Output(() =>
+		{
+			Engine.Press(KeyCode.Escape);
+			Engine.Wait(1f);
+		});
+		Assert.False(game.optionsScreen.gameObject.activeSelf);
+		Assert.DoesNotContain("timeup", output);
 	}
 }
