@@ -16,7 +16,7 @@ public static class Scene
 		Transform controller = Make("GameController", null, 0f, -0.5f, typeof(AudioSource), typeof(HOGShake), typeof(BoxCollider2D));
 		controller.position.z = 1f;
 		((BoxCollider2D)controller.GetComponent(typeof(BoxCollider2D))).size = new Vector2(9f, 6f);
-		HOGGameController game = controller.gameObject.AddComponent<HOGGameController>();
+		HOGGameController game = (HOGGameController)controller.gameObject.AddComponent(typeof(HOGGameController));
 		game.edgeTop = Make("EdgeTop", null, 0f, 2f);
 		game.edgeBottom = Make("EdgeBottom", null, 0f, -3f);
 		game.edgeLeft = Make("EdgeLeft", null, -4f, 0f);
