@@ -239,32 +239,30 @@ public class HOGGameController : MonoBehaviour{
 
 	public virtual IEnumerator UpdateFoundObjects()
 	{
-		// The icon index must be read before foundObjects is incremented below; incrementing first
-		// would target the next icon and leave the last one, HiddenIcon0, in place.
-		if(showIconsOnTop && (bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)))
+		// The find is counted before the wait below, so a second find within that 0.1 seconds
+		// targets the next icon; this find's icon index is the count less one, from the highest down.
+		int found = ++foundObjects;
+		if(showIconsOnTop && (bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)))
 		{
-			topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)).SendMessage("ObjectIcon");
+			topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)).SendMessage("ObjectIcon");
 			// The short wait lets the icon's found animation start before it is destroyed.
 			yield return new WaitForSeconds(0.1f);
-			Destroy(topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)).gameObject);
+			Destroy(topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)).gameObject);
 		}
-		// foundObjects is only incremented after the wait, so a second find within that 0.1
-		// seconds reads the same icon index.
-		foundObjects++;
 		if(PlayerPrefs.GetInt("mg_mode") == 1)
 		{
 			PlayerPrefs.SetInt("nails_mgDone", 1);
 		}
 		PlayerPrefs.SetInt("nails_mgSucess", 1);
 		hintTimeCount = 0;
-		if(foundObjects < numberOfHiddenObjects)
+		if(found < numberOfHiddenObjects)
 		{
 			if((bool)GetComponent<AudioSource>())
 			{
 				GetComponent<AudioSource>().PlayOneShot(audioFind);
 			}
 		}
-		if(foundObjects >= numberOfHiddenObjects)
+		if(found >= numberOfHiddenObjects)
 		{
 			if((bool)GetComponent<AudioSource>())
 			{
@@ -514,10 +512,8 @@ public class HOGGameController : MonoBehaviour{
 			gameOverScreen.gameObject.SetActive(true);
 			((TextMesh)gameOverScreen.Find("Base/TotalScore").GetComponent(typeof(TextMesh))).text = ((TextMesh)gameOverScreen.Find("Base/TotalScore/Shadow").GetComponent(typeof(TextMesh))).text = "You lost!";
 		}
-		else
+		else if((bool)gameOverScreen)
 		{
-			// This branch also runs when gameOverScreen is unassigned, and then fails on the
-			// missing screen.
 			gameOverScreen.gameObject.SetActive(true);
 			((TextMesh)gameOverScreen.Find("Base/TotalScore").GetComponent(typeof(TextMesh))).text = ((TextMesh)gameOverScreen.Find("Base/TotalScore/Shadow").GetComponent(typeof(TextMesh))).text = "You won!";
 		}

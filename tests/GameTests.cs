@@ -133,6 +133,17 @@ public class GameTests
 	}
 
 	[Fact]
+	public void TwoFindsWithinTheIconWaitEachTakeTheirOwnIcon()
+	{
+		HOGGameController game = Start(copies: 3);
+		List<Transform> copies = Copies(game);
+		string output = Output(() => { Click(copies[0]); Click(copies[1]); Engine.Wait(0.2f); });
+		Assert.Contains("animation: HiddenIcon2 Found", output);
+		Assert.Contains("animation: HiddenIcon1 Found", output);
+		Assert.Equal(new[] { "HiddenIcon0" }, Icons(game).Select(t => t.name));
+	}
+
+	[Fact]
 	public void WinningEveryRoundShowsTheScoreBarBuildsSmallerLevelsThenWins()
 	{
 		HOGGameController game = Start(rounds: 2, copies: 1);
