@@ -240,7 +240,7 @@ public class HOGGameController : MonoBehaviour{
 	public virtual IEnumerator UpdateFoundObjects()
 	{
 		// The find is counted before the wait below, so a second find within that 0.1 seconds
-		// targets the next icon; this find's icon index is the count less one, from the highest down.
+		// targets the next icon; icons go from the highest index down, so this one is the total less the count.
 		int found = ++foundObjects;
 		if(showIconsOnTop && (bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)))
 		{
