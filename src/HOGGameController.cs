@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 
@@ -214,7 +212,7 @@ public class HOGGameController : MonoBehaviour{
 					icon.SendMessage("ObjectIntro");
 					// Icon names end in their index, and UpdateFoundObjects removes them from the
 					// highest index down using numberOfHiddenObjects - foundObjects - 1.
-					icon.name = RuntimeServices.op_Addition("HiddenIcon", index);
+					icon.name = "HiddenIcon" + index;
 				}
 				index++;
 			}
@@ -224,11 +222,11 @@ public class HOGGameController : MonoBehaviour{
 			}
 			else if(numberOfHiddenObjects > 1)
 			{
-				((TextMesh)topBar.Find("Base/FindObjectText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/FindObjectText/Shadow").GetComponent(typeof(TextMesh))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("FIND ", numberOfHiddenObjects.ToString()), " "), ((HOGhiddenObject)spawnedObject.GetComponent(typeof(HOGhiddenObject))).namePlural);
+				((TextMesh)topBar.Find("Base/FindObjectText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/FindObjectText/Shadow").GetComponent(typeof(TextMesh))).text = "FIND " + numberOfHiddenObjects + " " + ((HOGhiddenObject)spawnedObject.GetComponent(typeof(HOGhiddenObject))).namePlural;
 			}
 			else
 			{
-				((TextMesh)topBar.Find("Base/FindObjectText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/FindObjectText/Shadow").GetComponent(typeof(TextMesh))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("FIND ", ((HOGhiddenObject)spawnedObject.GetComponent(typeof(HOGhiddenObject))).nameArticle), " "), ((HOGhiddenObject)spawnedObject.GetComponent(typeof(HOGhiddenObject))).objectName);
+				((TextMesh)topBar.Find("Base/FindObjectText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/FindObjectText/Shadow").GetComponent(typeof(TextMesh))).text = "FIND " + ((HOGhiddenObject)spawnedObject.GetComponent(typeof(HOGhiddenObject))).nameArticle + " " + ((HOGhiddenObject)spawnedObject.GetComponent(typeof(HOGhiddenObject))).objectName;
 			}
 		}
 		else
@@ -242,12 +240,12 @@ public class HOGGameController : MonoBehaviour{
 		// The find is counted before the wait below, so a second find within that 0.1 seconds
 		// targets the next icon; icons go from the highest index down, so this one is the total less the count.
 		int found = ++foundObjects;
-		if(showIconsOnTop && (bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)))
+		if(showIconsOnTop && (bool)topBar.Find("HiddenIcon" + (numberOfHiddenObjects - found)))
 		{
-			topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)).SendMessage("ObjectIcon");
+			topBar.Find("HiddenIcon" + (numberOfHiddenObjects - found)).SendMessage("ObjectIcon");
 			// The short wait lets the icon's found animation start before it is destroyed.
 			yield return new WaitForSeconds(0.1f);
-			Destroy(topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - found)).gameObject);
+			Destroy(topBar.Find("HiddenIcon" + (numberOfHiddenObjects - found)).gameObject);
 		}
 		if(PlayerPrefs.GetInt("mg_mode") == 1)
 		{
@@ -288,7 +286,7 @@ public class HOGGameController : MonoBehaviour{
 			{
 				((TextMesh)topBar.Find("Base/FindObjectText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/FindObjectText/Shadow").GetComponent(typeof(TextMesh))).text = string.Empty;
 			}
-			((TextMesh)topBar.Find("Base/TimerText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/TimerText").Find("Shadow").GetComponent(typeof(TextMesh))).text = RuntimeServices.op_Addition(RuntimeServices.op_Addition(timeLeft.ToString("00"), " +"), timeChange.ToString());
+			((TextMesh)topBar.Find("Base/TimerText").GetComponent(typeof(TextMesh))).text = ((TextMesh)topBar.Find("Base/TimerText").Find("Shadow").GetComponent(typeof(TextMesh))).text = timeLeft.ToString("00") + " +" + timeChange;
 		}
 		if((bool)scoreBar)
 		{
@@ -335,32 +333,19 @@ public class HOGGameController : MonoBehaviour{
 	{
 		// Every child of edgeTop, background and hidden alike, is treated as a level object, so
 		// nothing else should be parented under it.
-		IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(edgeTop);
-		while(enumerator.MoveNext())
+		foreach(Transform child in edgeTop)
 		{
-			object current = enumerator.Current;
-			Transform child;
-			if(!(current is Transform))
-			{
-				current = RuntimeServices.Coerce(current, typeof(Transform));
-			}
-			child = (Transform)current;
 			// Adding a Rigidbody2D makes the item fall under physics with the random push set
 			// below; it is destroyed 3 seconds later.
 			child.gameObject.AddComponent(typeof(Rigidbody2D));
-			UnityRuntimeServices.Update(enumerator, child);
 			Vector2 velocity = child.GetComponent<Rigidbody2D>().velocity;
 			velocity.x = UnityEngine.Random.Range(objectFallSpeedX.x, objectFallSpeedX.y);
 			child.GetComponent<Rigidbody2D>().velocity = velocity;
-			UnityRuntimeServices.Update(enumerator, child);
 			Vector2 velocity2 = child.GetComponent<Rigidbody2D>().velocity;
 			velocity2.y = UnityEngine.Random.Range(objectFallSpeedY.x, objectFallSpeedY.y);
 			child.GetComponent<Rigidbody2D>().velocity = velocity2;
-			UnityRuntimeServices.Update(enumerator, child);
 			child.GetComponent<Rigidbody2D>().angularVelocity = UnityEngine.Random.Range(objectRotateSpeed.x, objectRotateSpeed.y);
-			UnityRuntimeServices.Update(enumerator, child);
 			Destroy(child.gameObject, 3f);
-			UnityRuntimeServices.Update(enumerator, child);
 		}
 	}
 
@@ -398,9 +383,9 @@ public class HOGGameController : MonoBehaviour{
 			// so the Escape check in Update no longer opens options.
 			while(foundObjects < numberOfHiddenObjects)
 			{
-				if((bool)topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)))
+				if((bool)topBar.Find("HiddenIcon" + (numberOfHiddenObjects - foundObjects - 1)))
 				{
-					Destroy(topBar.Find(RuntimeServices.op_Addition("HiddenIcon", numberOfHiddenObjects - foundObjects - 1)).gameObject);
+					Destroy(topBar.Find("HiddenIcon" + (numberOfHiddenObjects - foundObjects - 1)).gameObject);
 				}
 				foundObjects++;
 			}
@@ -458,9 +443,9 @@ public class HOGGameController : MonoBehaviour{
 		}
 		// Find returns only the first clone with this name, so the hint is shown on one hidden
 		// copy at a time.
-		if((bool)edgeTop.Find(RuntimeServices.op_Addition(objectList[hiddenObjectIndex].name, "(Clone)")))
+		if((bool)edgeTop.Find(objectList[hiddenObjectIndex].name + "(Clone)"))
 		{
-			edgeTop.Find(RuntimeServices.op_Addition(objectList[hiddenObjectIndex].name, "(Clone)")).SendMessage("ObjectHint");
+			edgeTop.Find(objectList[hiddenObjectIndex].name + "(Clone)").SendMessage("ObjectHint");
 		}
 	}
 
