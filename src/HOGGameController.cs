@@ -340,10 +340,8 @@ public class HOGGameController : MonoBehaviour{
 			child.gameObject.AddComponent(typeof(Rigidbody2D));
 			Vector2 velocity = child.GetComponent<Rigidbody2D>().velocity;
 			velocity.x = UnityEngine.Random.Range(objectFallSpeedX.x, objectFallSpeedX.y);
+			velocity.y = UnityEngine.Random.Range(objectFallSpeedY.x, objectFallSpeedY.y);
 			child.GetComponent<Rigidbody2D>().velocity = velocity;
-			Vector2 velocity2 = child.GetComponent<Rigidbody2D>().velocity;
-			velocity2.y = UnityEngine.Random.Range(objectFallSpeedY.x, objectFallSpeedY.y);
-			child.GetComponent<Rigidbody2D>().velocity = velocity2;
 			child.GetComponent<Rigidbody2D>().angularVelocity = UnityEngine.Random.Range(objectRotateSpeed.x, objectRotateSpeed.y);
 			Destroy(child.gameObject, 3f);
 		}
@@ -460,10 +458,8 @@ public class HOGGameController : MonoBehaviour{
 			// The screen is moved to the origin on x and y each time, keeping its z, so it shows
 			// centred wherever it was placed.
 			position.y = 0f;
+			position.x = 0f;
 			optionsScreen.position = position;
-			Vector3 position2 = optionsScreen.position;
-			position2.x = 0f;
-			optionsScreen.position = position2;
 			if(isPaused)
 			{
 				optionsScreen.gameObject.SetActive(true);
