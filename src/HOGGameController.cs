@@ -211,7 +211,7 @@ public class HOGGameController : MonoBehaviour{
 					icon.SendMessage("SetIconRotation");
 					icon.SendMessage("ObjectIntro");
 					// Icon names end in their index, and UpdateFoundObjects removes them from the
-					// highest index down using numberOfHiddenObjects - foundObjects - 1.
+					// highest index down, the first find taking HiddenIcon(numberOfHiddenObjects - 1).
 					icon.name = "HiddenIcon" + index;
 				}
 				index++;
